@@ -1,7 +1,7 @@
 namespace DorraDor {
   /// <summary>
   /// Each member is a distinct power of two, so any mix fits in one ushort and can be tested with
-  /// HasFlag or a bitwise AND. Combining every member gives 511 (0x1FF).
+  /// HasFlag or a bitwise AND. Combining every member gives 65535 (0xFFFF).
   /// </summary>
   [System.Flags]
   public enum Extension : ushort {
@@ -19,5 +19,12 @@ namespace DorraDor {
     DBRA = 64,
     PS = 128,
     PL = 256,
+    Imei = 512,
+    SensorBitMask = 1024,
+    ExtendedIgnitionState = 2048,
+    Odometer = 4096,
+    DeflateCompression = 8192,
+    GeoZones = 16384,
+    AllSensorsBitMask = 32768,
   }
 }
