@@ -12,6 +12,7 @@ using Google.Protobuf;
 using MySqlConnector;
 using DorveDex.DBRA;
 using System.Threading.Tasks;
+using Extension = DorraDor.Extension;
 
 namespace DorveDex
 {
@@ -139,7 +140,7 @@ namespace DorveDex
         {
             if (worker.phase == Phase.Handshake)
             {
-                worker.phase = Phase.Auth;
+                worker.phase = Phase.Authenticate;
                 log.Debug("Phase: AUTHENTICATE");
                 Auth packetAuth = new Auth();
                 if (worker.workerConfig.UsePOP3PumpSettings == true)
@@ -157,7 +158,7 @@ namespace DorveDex
                     MySqlConnectionStringBuilder mySqlConnectionStringBuilder = new MySqlConnectionStringBuilder(worker.workerConfig.ConnectionString);
                     packetAuth.Db = new Auth.Types.DB
                     {
-                        Type = Auth.Types.DB.Types.Type.Mysql,
+                        Type = Auth.Types.DB.Types.Type.MySql,
                         Name = mySqlConnectionStringBuilder.Database,
                         User = mySqlConnectionStringBuilder.UserID,
                         Password = mySqlConnectionStringBuilder.Password
@@ -165,7 +166,7 @@ namespace DorveDex
                 }
                 context.WriteAndFlushAsync(packetAuth);
             }
-            else if (worker.phase == Phase.Auth)
+            else if (worker.phase == Phase.Authenticate)
             {
                 if (packetAck.Code)
                 {
@@ -331,7 +332,7 @@ namespace DorveDex
                     break;
                 // Фаза 2: AUTH
                 // Ожидаем только Ack
-                case Phase.Auth:
+                case Phase.Authenticate:
                     if (message is Ack)
                     {
                         CommandAck(context, message as Ack);

@@ -8,6 +8,7 @@ using Google.Protobuf;
 using System;
 using System.IO;
 using System.IO.Compression;
+using Extension = DorraDor.Extension;
 
 namespace DorveDex
 {

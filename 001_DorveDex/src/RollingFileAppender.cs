@@ -9,7 +9,7 @@ namespace DorveDex
     {
         protected override void OpenFile(string fileName, bool append)
         {
-            var dir = new DirectoryInfo(Path.GetDirectoryName(fileName));
+            var dir = Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             var rotateDate = DateTime.Now.AddDays(-1 * Configuration.LogRotate);
 
             // Runs on every open, including each roll, and checks only *.log files in the log's

@@ -13,9 +13,9 @@ namespace DorveDex {
         /// </summary>
         public override int TotalWorkers { get => Service.workers.Length; }
         /// <summary>
-        /// Only workers whose phase is exactly Running are counted, so starting or stopping ones
-        /// are excluded.
+        /// Only workers whose phase is exactly Network are counted, so connecting, authenticating
+        /// or terminated ones are excluded.
         /// </summary>
-        public override int RunningWorkers { get => Service.workers.Count(t => t.phase == Phase.Running); }
+        public override int RunningWorkers { get => Service.workers.Count(t => t.phase == Phase.Network); }
     }
 }

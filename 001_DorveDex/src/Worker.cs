@@ -7,13 +7,20 @@ using System.IO.MemoryMappedFiles;
 using System.Net.Sockets;
 using System.ServiceProcess;
 
-using MySql.Data.MySqlClient;
+using MySqlConnector;
 using ProtoBuf;
 using ProtoBuf.Meta;
 
 using Dapper;
 
 using log4net;
+
+using DorraDor;
+using DorraDor.Packet;
+using DotNetty.Handlers.Timeout;
+using DotNetty.Transport.Bootstrapping;
+using DotNetty.Transport.Channels;
+using DotNetty.Transport.Channels.Sockets;
 
 
 namespace DorveDex
@@ -37,370 +44,140 @@ namespace DorveDex
         public byte[] sensors;
     }
 
-    public class AsyncClient
+    public class Worker
     {
-        public int lastBytesReceived;
+        public WorkerConfig workerConfig;
+        public DataManager db;
+        // Все обращения к БД из канала и службы идут под этой блокировкой
+        public readonly object dbSync = new object();
+        // Идентификатор устройства в пакетах -> Mobitel_ID
+        public Dictionary<string, int> mobitels;
+        public Dictionary<string, string> POP3PumpSettings;
 
-        // Receive buffer.
-        public byte[] inputBuffer = new byte[204800];
+        public Phase phase;
+        public Extension extension;
+        public bool waitingPingReply;
 
-        private Worker w;
-        
-        private byte[] outputBuffer = new byte[0];
+        public bool IsActive { get; private set; }
+        public DateTime LastActivity { get; private set; }
 
-        public ConcurrentQueue<byte[]> outputQueue = new ConcurrentQueue<byte[]>();
+        private readonly ILog log;
+        private MultithreadEventLoopGroup group;
+        private IChannel channel;
 
-        private object sendInProgressSync = new object();
-        private object runningSync = new object();
-
-        public ILog log;
-
-        private Socket socket = null;
-
-        private int lastBytesSent;
-
-
-        private bool sendInProgress = false;
-        private bool running = false;
-
-
-        private string serverAddress;
-        private int serverPort;
-
-        public DateTime lastActivity;
-
-        public AsyncClient(Worker w, ILog log)
+        public Worker(WorkerConfig workerConfig)
         {
-            this.w = w;
-            this.log = log;
-
-            lastActivity = DateTime.UtcNow;
+            this.workerConfig = workerConfig;
+            log = LogManager.GetLogger(workerConfig.ID);
+            db = new DataManager(workerConfig, log);
+            Touch();
         }
 
-        public bool isRunning()
+        public void Touch()
         {
-            lock (runningSync)
-            {
-                return running;
-            }
+            LastActivity = DateTime.UtcNow;
         }
 
         public void Run()
         {
-            // Only one Run may be active; a second call while running returns without opening
-            // another socket.
-            lock (runningSync)
-            {
-                if (running)
-                {
-                    return;
-                }
-                running = true;
-            }
-
-            lastActivity = DateTime.UtcNow;
-
-            lastBytesReceived = 0;
-
-            // Send and receive state is reset on every start so leftovers from a previous
-            // connection are never resent or re-parsed.
-            outputBuffer = new byte[0];
-            lastBytesSent = 0;
-            outputQueue = new ConcurrentQueue<byte[]>();
-            sendInProgress = false;
-
-            // The address is re-read on every Run, so settings changes apply at the next
-            // reconnect.
-            serverAddress = w.workerConfig.UsePOP3PumpSettings ? w.POP3PumpSettings["ServerAddress"] : w.workerConfig.ServerAddress;
-            serverPort = w.workerConfig.ServerPort;
-
-
-            // Create a TCP/IP socket.
-            socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-
-            log.InfoFormat("Соединяемся с {0}:{1}...", serverAddress, serverPort);
-
+            Touch();
+            IsActive = true;
             try
             {
-                socket.BeginConnect(serverAddress, serverPort, new AsyncCallback(ConnectCallback), null);
-            }
-            catch (SocketException e)
-            {
-                log.Error(e.Message);
-                Close(true);
-            }
-        }
-
-        private void ConnectCallback(IAsyncResult ar)
-        {
-            lastActivity = DateTime.UtcNow;
-
-            try
-            {
-                socket.EndConnect(ar);
-
-                w.OnConnect();
-
-                StartReceive();
-            }
-            catch (SocketException e)
-            {
-                log.Error(e.Message);
-                Close(true);
-            }
-            catch (Exception e)
-            {
-                log.ErrorFormat("Непредвиденное завершение потока: {0}", e);
-                Close(true);
-            }
-        }
-
-
-        private void StartReceive()
-        {
-            lastActivity = DateTime.UtcNow;
-
-            if (!socket.Connected)
-            {
-                Close(true);
-                return;
-            }
-
-            // When earlier data fills the buffer this only logs; the receive below is then posted
-            // with a count of zero.
-            if (inputBuffer.Length - lastBytesReceived == 0)
-            {
-                log.Error("Переполнение входящего буфера");
-            }
-
-            try
-            {
-                socket.BeginReceive(inputBuffer, lastBytesReceived, inputBuffer.Length - lastBytesReceived, 0,
-                    new AsyncCallback(ReceiveCallback), null);
-            }
-            catch (SocketException e)
-            {
-                log.Info(GetMessageByCode(e.ErrorCode));
-                Close(true);
-            }
-            catch (ObjectDisposedException)
-            {
-                // The socket is already disposed, so only OnClose and the running flag are
-                // handled.
-                Close(false);
-            }
-        }
-
-        private void ReceiveCallback(IAsyncResult ar)
-        {
-            lastActivity = DateTime.UtcNow;
-
-            int bytesReads;
-
-            try
-            {
-                bytesReads = socket.EndReceive(ar);
-                // Data accumulates from offset lastBytesReceived; the buffer is never rewound
-                // here, so whatever OnReceive reads must reset or shift this counter.
-                lastBytesReceived += bytesReads;
-            }
-            catch (SocketException e)
-            {
-                log.Info(GetMessageByCode(e.ErrorCode));
-                Close(true);
-                return;
-            }
-            catch (ObjectDisposedException)
-            {
-                Close(false);
-                return;
-            }
-
-            // A zero-byte read means the server closed its side, so the connection is torn down
-            // instead of receiving again.
-            if (bytesReads > 0)
-            {
-                try
+                if (workerConfig.UsePOP3PumpSettings)
                 {
-                    w.OnReceive();
-                }
-                catch (Exception e)
-                {
-                    log.ErrorFormat("Непредвиденное завершение потока: {0}", e);
-                    // After a failure in OnReceive the loop still falls through to StartReceive,
-                    // which then finds the socket closed and closes again.
-                    Close(true);
-                }
-            }
-            else
-            {
-                log.Info("Соединение разорвано сервером");
-                Close(true);
-                return;
-            }
-
-            StartReceive();
-        }
-
-        public void SafeSend()
-        {
-            // Holding the lock across StartSend stops two callers from both seeing no send in
-            // progress and posting overlapping sends.
-            lock (sendInProgressSync)
-            {
-                if (sendInProgress)
-                {
-                    return;
-                }
-                StartSend();
-            }
-        }
-
-        private void StartSend()
-        {
-            lastActivity = DateTime.UtcNow;
-
-            lock (sendInProgressSync)
-            {
-                sendInProgress = true;
-            }
-
-            try
-            {
-                // A partly sent buffer is always finished before the next queued message is taken,
-                // which keeps messages in queue order.
-                if (outputBuffer.Length > 0 && outputBuffer.Length > lastBytesSent)
-                {
-                    socket.BeginSend(outputBuffer, lastBytesSent, outputBuffer.Length - lastBytesSent, 0,
-                        new AsyncCallback(SendCallback), null);
-                }
-                else if (outputQueue.Count > 0)
-                {
-                    // Dequeuing straight into outputBuffer makes the new message the current send
-                    // target; lastBytesSent is 0 here because a finished buffer resets it.
-                    if (outputQueue.TryDequeue(out outputBuffer))
+                    lock (dbSync)
                     {
-                        socket.BeginSend(outputBuffer, 0, outputBuffer.Length, 0,
-                        new AsyncCallback(SendCallback), null);
-                    }
-                    else
-                    {
-                        log.Info("Output Queue Failed");
-                        Close(true);
+                        POP3PumpSettings = db.GetPOP3PumpSettings();
                     }
                 }
-                else
+                MobitelsFetcher(false);
+
+                string serverAddress = workerConfig.UsePOP3PumpSettings ? POP3PumpSettings["ServerAddress"] : workerConfig.ServerAddress;
+                group = new MultithreadEventLoopGroup(1);
+                Bootstrap bootstrap = new Bootstrap()
+                    .Group(group)
+                    .Channel<TcpSocketChannel>()
+                    .Resolver(new StraightforwardNameResolver())
+                    .Handler(new ActionChannelInitializer<ISocketChannel>(ch => ch.Pipeline.AddLast(
+                        new ReadTimeoutHandler(TimeSpan.FromMinutes(10)),
+                        new WriteTimeoutHandler(TimeSpan.FromMinutes(1)),
+                        new PacketDecoder(log),
+                        new PacketEncoder(log),
+                        new MainLogicHandler(this, log))));
+
+                log.InfoFormat("Соединяемся с {0}:{1}...", serverAddress, workerConfig.ServerPort);
+                channel = bootstrap.ConnectAsync(serverAddress, workerConfig.ServerPort).Result;
+                MultithreadEventLoopGroup channelGroup = group;
+                channel.CloseCompletion.ContinueWith(t =>
                 {
-                    lock (sendInProgressSync)
-                    {
-                        sendInProgress = false;
-                    }
-                }
+                    phase = Phase.Terminate;
+                    IsActive = false;
+                    channelGroup.ShutdownGracefullyAsync(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(1));
+                });
             }
-            catch (SocketException e)
+            catch (Exception)
             {
-                log.Info(GetMessageByCode(e.ErrorCode));
-                Close(true);
-            }
-            catch (ObjectDisposedException)
-            {
-                Close(true);
+                Stop();
+                throw;
             }
         }
 
-        private void SendCallback(IAsyncResult ar)
+        public void Stop()
         {
-            lastActivity = DateTime.UtcNow;
+            channel?.CloseAsync().Wait();
+            group?.ShutdownGracefullyAsync(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(1)).Wait();
+            IsActive = false;
+        }
 
-            try
+        public void Ping()
+        {
+            waitingPingReply = true;
+            channel.WriteAndFlushAsync(new Ping());
+        }
+
+        public void StopByPingTimeout(int minutes)
+        {
+            log.InfoFormat("Нет ответа на Ping в течение {0} минут, останавливаем", minutes);
+            Stop();
+        }
+
+        public void StopByTimeout(int minutes)
+        {
+            log.InfoFormat("Нет активности в течение {0} минут, останавливаем", minutes);
+            Stop();
+        }
+
+        /// <summary>
+        /// Читает список устройств из БД; без force только если он ещё не загружен.
+        /// </summary>
+        public void MobitelsFetcher(bool force)
+        {
+            if (!force && mobitels != null)
             {
-                int bytesSent = socket.EndSend(ar);
-                lastBytesSent += bytesSent;
-            }
-            catch (SocketException e)
-            {
-                log.Info(GetMessageByCode(e.ErrorCode));
-                Close(true);
                 return;
             }
-            catch (ObjectDisposedException)
+            lock (dbSync)
             {
-                Close(true);
-                return;
+                mobitels = db.GetMobitels();
             }
-
-            // Sends can complete partially; for example, 3000 of a 5000-byte buffer sent leaves
-            // lastBytesSent at 3000 and the remaining 2000 go on the next StartSend.
-            if (outputBuffer.Length == lastBytesSent)
-            {
-                outputBuffer = new byte[0];
-                lastBytesSent = 0;
-            }
-            // Only the queue count is checked, so a partly sent buffer with an empty queue is not
-            // resumed until the next SafeSend.
-            if (outputQueue.Count > 0)
-            {
-                StartSend();
-            }
-            else
-            {
-                lock (sendInProgressSync)
-                {
-                    sendInProgress = false;
-                }
-            }
+            log.InfoFormat("Загружено устройств: {0}", mobitels.Count);
         }
 
-        public void Close(bool closeSocket)
+        /// <summary>
+        /// Names separated by commas; names that Extension lacks are skipped.
+        /// </summary>
+        public List<Extension> ParseExtensions(string extensions)
         {
-            lastActivity = DateTime.UtcNow;
-
-            if (closeSocket)
+            List<Extension> result = new List<Extension>();
+            foreach (string name in extensions.Split(','))
             {
-                try
+                if (Enum.TryParse(name.Trim(), out Extension extension) && Enum.IsDefined(typeof(Extension), extension))
                 {
-                    // Shutdown throws if the socket never connected or is already closed; errors
-                    // are ignored so OnClose and the running reset still happen.
-                    socket.Shutdown(SocketShutdown.Both);
-                    socket.Close();
-                }
-                catch (Exception)
-                {
+                    result.Add(extension);
                 }
             }
-
-            try
-            {
-                w.OnClose();
-            }
-            catch (Exception e)
-            {
-                log.ErrorFormat("Непредвиденное завершение потока: {0}", e);
-            }
-            
-            // Running is cleared last so a new Run cannot start before OnClose has finished.
-            lock (runningSync)
-            {
-                running = false;
-            }
-        }
-
-        private string GetMessageByCode(int code)
-        {
-            // Winsock error codes are mapped to short log texts; every other code is reported as a
-            // client-side disconnect.
-            if (code == 10035)
-            {
-                return "Connection timeout";
-            }
-            else if (code == 10004)
-            {
-                return "Disconnected by server";
-            }
-            else
-            {
-                return "Disconnected by client";
-            }
+            return result;
         }
     }
 }

@@ -1,0 +1,73 @@
+-- The tables and columns that DorveDex reads or writes, for MariaDB/MySQL.
+-- The transfer buffer is created by the service itself (Properties/Resources.resx).
+
+CREATE TABLE IF NOT EXISTS internalmobitelconfig (
+  InternalMobitelConfig_ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ID INT NOT NULL,
+  devIdShort VARCHAR(50) NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Mobitels (
+  Mobitel_ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  InternalMobitelConfig_ID INT NOT NULL,
+  Group_ID INT NULL
+);
+
+CREATE TABLE IF NOT EXISTS POP3PumpSettings (
+  ServerAddress VARCHAR(255) NOT NULL,
+  Login VARCHAR(255) NOT NULL,
+  Password VARCHAR(255) NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS vehicle (
+  Mobitel_ID INT NOT NULL PRIMARY KEY,
+  Brand VARCHAR(100) NULL,
+  Model VARCHAR(100) NULL,
+  RegistrationPlate VARCHAR(50) NULL,
+  DriverName VARCHAR(100) NULL,
+  DriverSurname VARCHAR(100) NULL
+);
+
+CREATE TABLE IF NOT EXISTS DeviceGroups (
+  Group_ID INT NOT NULL PRIMARY KEY,
+  Name VARCHAR(100) NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS zonesgroup (
+  ZonesGroup_ID INT NOT NULL PRIMARY KEY,
+  Name VARCHAR(100) NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS zones (
+  Zone_ID INT NOT NULL PRIMARY KEY,
+  ZonesGroup_ID INT NOT NULL,
+  Name VARCHAR(100) NOT NULL,
+  Color VARCHAR(20) NOT NULL,
+  Area DOUBLE NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS zonepoints (
+  Point_ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  Zone_ID INT NOT NULL,
+  Latitude INT NOT NULL,
+  Longitude INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS sensors (
+  Sensor_ID INT NOT NULL PRIMARY KEY,
+  Mobitel_ID INT NOT NULL,
+  Name VARCHAR(100) NOT NULL,
+  Type INT NOT NULL,
+  Unit VARCHAR(20) NOT NULL,
+  StartBit INT NOT NULL,
+  LengthBit INT NOT NULL,
+  Slope DOUBLE NOT NULL,
+  YIntercept DOUBLE NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS sensorcalibration (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  Sensor_ID INT NOT NULL,
+  X DOUBLE NOT NULL,
+  Y DOUBLE NOT NULL
+);

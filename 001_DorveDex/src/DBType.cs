@@ -1,0 +1,8 @@
+namespace DorveDex
+{
+    public enum DBType
+    {
+        MySQL,
+        MSSQL,
+    }
+}
