@@ -125,7 +125,11 @@ namespace DorveDex
 
         public void Stop()
         {
-            channel?.CloseAsync().Wait();
+            // Закрытый канал больше не может обратиться к своему циклу событий
+            if (channel != null && channel.Open)
+            {
+                channel.CloseAsync().Wait();
+            }
             group?.ShutdownGracefullyAsync(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(1)).Wait();
             IsActive = false;
         }
