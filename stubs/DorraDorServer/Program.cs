@@ -1,3 +1,4 @@
+// Command line of the stand-in telematics server (see Server.cs).
 using System;
 using System.Linq;
 using DorveDex.RPC;
