@@ -6,6 +6,7 @@ using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Net.Sockets;
 using System.ServiceProcess;
+using System.Threading.Tasks;
 
 using MySqlConnector;
 using ProtoBuf;
@@ -64,6 +65,7 @@ namespace DorveDex
         private readonly ILog log;
         private MultithreadEventLoopGroup group;
         private IChannel channel;
+        private Task closed;
 
         public Worker(WorkerConfig workerConfig)
         {
@@ -109,7 +111,7 @@ namespace DorveDex
                 log.InfoFormat("Соединяемся с {0}:{1}...", serverAddress, workerConfig.ServerPort);
                 channel = bootstrap.ConnectAsync(serverAddress, workerConfig.ServerPort).Result;
                 MultithreadEventLoopGroup channelGroup = group;
-                channel.CloseCompletion.ContinueWith(t =>
+                closed = channel.CloseCompletion.ContinueWith(t =>
                 {
                     phase = Phase.Terminate;
                     IsActive = false;
@@ -130,6 +132,7 @@ namespace DorveDex
             {
                 channel.CloseAsync().Wait();
             }
+            closed?.Wait();
             group?.ShutdownGracefullyAsync(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(1)).Wait();
             IsActive = false;
         }
