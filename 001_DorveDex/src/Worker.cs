@@ -139,6 +139,8 @@ namespace DorveDex
 
         public void Ping()
         {
+            // Таймаут ответа на Ping отсчитывается от его отправки
+            Touch();
             waitingPingReply = true;
             channel.WriteAndFlushAsync(new Ping());
         }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.ServiceProcess;
+using System.Threading;
 using System.Xml.Linq;
 using DorraDor;
 using DorraDor.Packet;
@@ -29,7 +30,10 @@ namespace DorveDex.Tests
             BasicConfigurator.Configure(memory);
             using (var session = new Session().Connected())
             {
+                // The Service checks the ping timeout right after Ping(): it counts from the ping.
+                Thread.Sleep(1500);
                 session.Worker.Ping();
+                Assert.True((DateTime.UtcNow - session.Worker.LastActivity).TotalSeconds < 1);
                 session.Server.Expect<Ping>();
                 Session.WaitFor(() => !session.Worker.waitingPingReply);
 
