@@ -71,5 +71,19 @@ namespace DorveDex.Tests
                 }
             }
         }
+
+        [Fact]
+        public void FailedWriteIsAcknowledgedWithCodeFalse()
+        {
+            using (var session = new Session().Connected())
+            {
+                Db.Execute("CREATE TABLE BMCTransferBuffer (ID INT)");
+                session.Server.SendData(new[] { Point("100001", 1) });
+
+                DataAck ack = session.Server.Expect<DataAck>();
+                Assert.False(ack.Code);
+                Assert.Contains("Mobitel_ID", ack.Message);
+            }
+        }
     }
 }

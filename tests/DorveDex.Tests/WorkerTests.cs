@@ -52,5 +52,16 @@ namespace DorveDex.Tests
                 Assert.Equal(Phase.Terminate, session.Worker.phase);
             }
         }
+
+        [Fact]
+        public void UnexpectedPacketInNetworkPhaseEndsTheConnection()
+        {
+            using (var session = new Session().Connected())
+            {
+                session.Server.Send(new Hello { Extensions = "Imei" });
+                Session.WaitFor(() => !session.Worker.IsActive);
+                Assert.Equal(Phase.Terminate, session.Worker.phase);
+            }
+        }
     }
 }
