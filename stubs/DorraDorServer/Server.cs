@@ -135,9 +135,9 @@ namespace DorraDorServer
                     Send(new Ping());
                     break;
                 case CmdRes res:
-                    if (res.Code && commands.TryGetValue(res.CommandId, out string name2))
+                    if (res.Code && commands.TryGetValue(res.CommandId, out string commandName))
                     {
-                        Print("  " + Decode(name2, res.Result));
+                        Print("  " + Decode(commandName, res.Result));
                     }
                     break;
                 case DbData data:
