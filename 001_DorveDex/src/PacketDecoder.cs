@@ -13,6 +13,9 @@ namespace DorveDex
 {
     public class PacketDecoder : ByteToMessageDecoder
     {
+        // Распакованный пакет не больше того, что вмещает кадр (4 байта varint)
+        private const int MaxPacketSize = (1 << 28) - 1;
+
         private readonly ILog log;
 
         public PacketDecoder(ILog log)
@@ -74,7 +77,16 @@ namespace DorveDex
                                     gzipStream.Write(packetContentBytes, 0, packetContentBytes.Length);
                                     gzipStream.Seek(0, SeekOrigin.Begin);
 
-                                    decompressionStream.CopyTo(stream);
+                                    byte[] buffer = new byte[81920];
+                                    int read;
+                                    while ((read = decompressionStream.Read(buffer, 0, buffer.Length)) > 0)
+                                    {
+                                        if (stream.Length + read > MaxPacketSize)
+                                        {
+                                            throw new TooLongFrameException("Packet size's too big");
+                                        }
+                                        stream.Write(buffer, 0, read);
+                                    }
                                     stream.Seek(0, SeekOrigin.Begin);
 
                                     packet = Data.Parser.ParseFrom(stream);
