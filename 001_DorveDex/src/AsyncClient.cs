@@ -208,9 +208,8 @@ namespace DorveDex
                 catch (Exception e)
                 {
                     log.ErrorFormat("Непредвиденное завершение потока: {0}", e);
-                    // After a failure in OnReceive the loop still falls through to StartReceive,
-                    // which then finds the socket closed and closes again.
                     Close(true);
+                    return;
                 }
             }
             else
@@ -317,9 +316,8 @@ namespace DorveDex
                 outputBuffer = new byte[0];
                 lastBytesSent = 0;
             }
-            // Only the queue count is checked, so a partly sent buffer with an empty queue is not
-            // resumed until the next SafeSend.
-            if (outputQueue.Count > 0)
+            // A partly sent buffer is resumed even when the queue is empty.
+            if (outputBuffer.Length > lastBytesSent || outputQueue.Count > 0)
             {
                 StartSend();
             }

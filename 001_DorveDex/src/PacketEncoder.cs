@@ -43,7 +43,10 @@ namespace DorveDex
                     }
                     stream.Seek(0, SeekOrigin.Begin);
 
-                    log.DebugFormat("Compression ratio {0}%", stream.Length * 100 / messageBytes.Length);
+                    if (messageBytes.Length > 0)
+                    {
+                        log.DebugFormat("Compression ratio {0}%", stream.Length * 100 / messageBytes.Length);
+                    }
 
                     byte[] messageCompressedBytes = new byte[stream.Length];
                     stream.Read(messageCompressedBytes, 0, (int)stream.Length);
