@@ -48,9 +48,9 @@ namespace DorveDex.A1
             dataManager.SetMessageErrorCfg(messageId);
         }
 
-        private OutgoingMsg CreateOutgoingMsg(int мessageId, MyNetMessages.CommonDescription message)
+        private OutgoingMsg CreateOutgoingMsg(int messageId, MyNetMessages.CommonDescription message)
         {
-            return new OutgoingMsg { MessageId = мessageId, Message = message };
+            return new OutgoingMsg { MessageId = messageId, Message = message };
         }
 
         private MyNetMessages.SimpleQuery CreateSimpleQuery(int mobitelID, int messageCounter, string devIdShort)
