@@ -68,14 +68,14 @@ namespace DorveDex
                 case PacketType.Data:
                     if ((context.Channel.Pipeline.Get<MainLogicHandler>().worker.extension & Extension.DeflateCompression) == Extension.DeflateCompression)
                     {
-                        using (Stream gzipStream = new MemoryStream())
+                        using (Stream compressedStream = new MemoryStream())
                         {
                             using (Stream stream = new MemoryStream())
                             {
-                                using (var decompressionStream = new DeflateStream(gzipStream, CompressionMode.Decompress))
+                                using (var decompressionStream = new DeflateStream(compressedStream, CompressionMode.Decompress))
                                 {
-                                    gzipStream.Write(packetContentBytes, 0, packetContentBytes.Length);
-                                    gzipStream.Seek(0, SeekOrigin.Begin);
+                                    compressedStream.Write(packetContentBytes, 0, packetContentBytes.Length);
+                                    compressedStream.Seek(0, SeekOrigin.Begin);
 
                                     byte[] buffer = new byte[81920];
                                     int read;

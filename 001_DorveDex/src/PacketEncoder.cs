@@ -37,9 +37,9 @@ namespace DorveDex
                 {
                     byte[] messageBytes = message.ToByteArray();
 
-                    using (var gzipStream = new DeflateStream(stream, CompressionLevel.Optimal, true))
+                    using (var compressionStream = new DeflateStream(stream, CompressionLevel.Optimal, true))
                     {
-                        gzipStream.Write(messageBytes, 0, messageBytes.Length);
+                        compressionStream.Write(messageBytes, 0, messageBytes.Length);
                     }
                     stream.Seek(0, SeekOrigin.Begin);
 
