@@ -197,44 +197,44 @@ namespace DorveDex
 
         private void CommandHello(IChannelHandlerContext context, Hello packetHello)
         {
-            Extension ourExtensions = 0;
+            Extension serverExtensions = 0;
             Extension agreedExtensions = 0; //Общее в наших расширениях и том, что прислал сервер
 
             //Перекладываем расширения, которые передают нам, в список
             foreach (Extension extension in worker.ParseExtensions(packetHello.Extensions))
             {
-                ourExtensions |= extension;
+                serverExtensions |= extension;
             }
 
             if (worker.workerConfig.Extensions == "")
             {
                 //Пытаемся найти соответствие всему, что умеем
                 agreedExtensions |= Extension.Imei;
-                if (ourExtensions.HasFlag(Extension.SensorBitMask) && worker.workerConfig.RawExtraData)
+                if (serverExtensions.HasFlag(Extension.SensorBitMask) && worker.workerConfig.RawExtraData)
                 {
                     agreedExtensions |= Extension.SensorBitMask;
                 }
-                if (ourExtensions.HasFlag(Extension.ExtendedIgnitionState))
+                if (serverExtensions.HasFlag(Extension.ExtendedIgnitionState))
                 {
                     agreedExtensions |= Extension.ExtendedIgnitionState;
                 }
-                if (ourExtensions.HasFlag(Extension.Odometer))
+                if (serverExtensions.HasFlag(Extension.Odometer))
                 {
                     agreedExtensions |= Extension.Odometer;
                 }
-                if (ourExtensions.HasFlag(Extension.DeflateCompression))
+                if (serverExtensions.HasFlag(Extension.DeflateCompression))
                 {
                     agreedExtensions |= Extension.DeflateCompression;
                 }
-                if (ourExtensions.HasFlag(Extension.DBRA) && worker.workerConfig.DBType == DBType.MySQL)
+                if (serverExtensions.HasFlag(Extension.DBRA) && worker.workerConfig.DBType == DBType.MySQL)
                 {
                     agreedExtensions |= Extension.DBRA;
                 }
-                if (ourExtensions.HasFlag(Extension.GeoZones))
+                if (serverExtensions.HasFlag(Extension.GeoZones))
                 {
                     agreedExtensions |= Extension.GeoZones;
                 }
-                if (ourExtensions.HasFlag(Extension.AllSensorsBitMask))
+                if (serverExtensions.HasFlag(Extension.AllSensorsBitMask))
                 {
                     agreedExtensions |= Extension.AllSensorsBitMask;
                 }
