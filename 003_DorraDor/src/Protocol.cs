@@ -286,10 +286,10 @@ namespace DorraDor
                     // Example: 300 encodes as 0xAC 0x02. The low seven bits are 0x2C, which gets
                     // the continuation bit set, and 300 >> 7 leaves 2 for the last byte.
                     Array.Resize(ref data, data.Length + 1);
-                    data[data.Length - 1] = (byte)(i & (byte)0x7F);
+                    data[data.Length - 1] = (byte)(i & 0x7F);
                     i = i >> 7;
                     if (i != 0)
-                        data[data.Length - 1] |= (byte)0x80;
+                        data[data.Length - 1] |= 0x80;
                 }
             }
         }
