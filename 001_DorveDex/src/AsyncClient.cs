@@ -368,11 +368,11 @@ namespace DorveDex
         {
             // Winsock error codes are mapped to short log texts; every other code is reported as a
             // client-side disconnect.
-            if (code == 10035)
+            if (code == (int)SocketError.WouldBlock)
             {
                 return "Connection timeout";
             }
-            else if (code == 10004)
+            else if (code == (int)SocketError.Interrupted)
             {
                 return "Disconnected by server";
             }
